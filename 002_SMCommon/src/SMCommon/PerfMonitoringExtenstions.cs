@@ -1,0 +1,32 @@
+namespace SMCommon
+{
+    static class PerfMonitoringExtenstions
+    {
+        /// <summary>
+        /// Takes the executable path from the first WMI result for this process id. Returns null
+        /// when no instance matches or its value is null.
+        /// </summary>
+        public static string GetMainModuleFileName(this System.Diagnostics.Process process)
+        {
+            string fileName = null;
+            using (var searcher = new System.Management.ManagementObjectSearcher(
+            string.Format(A.ce71e2c32c2ef2c909d68c64a7a9b9335.c545c576ba572c805d952551d9aaa738a(0x8AD),
+            process.Id)))
+            {
+                foreach (System.Management.ManagementObject managementObject in searcher.Get())
+                {
+                    var mainModule = managementObject[A.ce71e2c32c2ef2c909d68c64a7a9b9335.c545c576ba572c805d952551d9aaa738a(0x924)];
+                    fileName = mainModule?.ToString();
+                    break;
+                }
+            }
+
+            if (fileName == null)
+            {
+                var processModule = process.MainModule;
+            }
+
+            return fileName;
+        }
+    }
+}
