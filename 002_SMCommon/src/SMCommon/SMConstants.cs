@@ -22,6 +22,11 @@ namespace SMCommon
 			}
 		}
 
+		/// <summary>
+		/// The system drive as WMI names it ("C:" on Windows); "/" where there are no drive letters.
+		/// </summary>
+		public static string SystemDrive = System.Environment.GetEnvironmentVariable("SystemDrive") ?? "/";
+
 		public static string CommandExe = "cmd.exe";
         /// <summary>
         /// Static initialisers run in textual order. This path must stay above the command strings

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using talnenia.Controller;
-using Settings = talnenia.Utils.Settings;
+using Settings = talnenia.Common.Settings;
 
 namespace talnenia.Common
 {
