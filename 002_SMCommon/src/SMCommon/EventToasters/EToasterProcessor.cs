@@ -262,6 +262,8 @@ namespace SMCommon.EventToasters
 
             GetEventsHistoryFromJson();
 
+            LoadSubscriptionEvents();
+
             // Fallback order: the value already set, then EventsReportingMinInterval from the
             // entitlement, then 1 minute.
             if (minimumToasterInterval <= 0)
@@ -475,6 +477,7 @@ namespace SMCommon.EventToasters
 
             // collect all the event info and help data
             FullInitialize();
+            allDone.Reset();
 
             // The work runs on a background thread so it does not keep the process alive. This
             // thread blocks until allDone is set or ToasterGroupInterval hours pass (24 by
