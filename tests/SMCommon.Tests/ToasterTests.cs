@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Dynamic;
 using System.IO;
 using System.Linq;
@@ -34,27 +33,19 @@ namespace SMCommon.Tests
             TestStore.SetEntitlement("ToasterEventDefinitions", null);
         }
 
-        private static int EventCount(long instanceId)
-        {
-            using (var log = new EventLog("Application"))
-            {
-                return log.Entries.Cast<EventLogEntry>().Count(entry => entry.InstanceId == instanceId);
-            }
-        }
-
         [Fact]
         public void ProcessToasters_WithAnExpiredLicence_ShowsTheExpiredToasterOncePerDay()
         {
             TestStore.SetEntitlement(EntConst.Ent_ProductId, ApplicationConstants.SMUDProductId);
             TestStore.SetEntitlement(EntConst.Ent_ExpDate, DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd"));
             TestStore.SetEntitlement("ToasterEventDefinitions", "[{\"EventId\":1302,\"OrderId\":2},{\"EventId\":1301,\"OrderId\":1}]");
-            int expired = EventCount((long)MessagesIds.SMUD_LICENSE_EXPIRED);
-            int shown = EventCount((long)MessagesIds.TOASTER_SHOW);
+            int expired = TestMachine.EventCount((long)MessagesIds.SMUD_LICENSE_EXPIRED);
+            int shown = TestMachine.EventCount((long)MessagesIds.TOASTER_SHOW);
 
             processor.ProcessToasters();
 
-            Assert.Equal(expired + 1, EventCount((long)MessagesIds.SMUD_LICENSE_EXPIRED));
-            Assert.Equal(shown + 1, EventCount((long)MessagesIds.TOASTER_SHOW));
+            Assert.Equal(expired + 1, TestMachine.EventCount((long)MessagesIds.SMUD_LICENSE_EXPIRED));
+            Assert.Equal(shown + 1, TestMachine.EventCount((long)MessagesIds.TOASTER_SHOW));
             var record = Assert.Single(processor.TestGetToasterHistoryRecords());
             Assert.Equal(CommonConstants.SMUDAppLicenseExpiredEventId, record.EventID);
             Assert.Equal(CommonConstants.SMUDAppLicenseExpiredEventId, record.HintID);
@@ -62,7 +53,7 @@ namespace SMCommon.Tests
 
             processor.ProcessToasters();
 
-            Assert.Equal(shown + 1, EventCount((long)MessagesIds.TOASTER_SHOW));
+            Assert.Equal(shown + 1, TestMachine.EventCount((long)MessagesIds.TOASTER_SHOW));
             Assert.Single(processor.TestGetToasterHistoryRecords());
         }
 
@@ -70,13 +61,13 @@ namespace SMCommon.Tests
         public void StartUpEvent_IsLoggedOnceForTheSameParts()
         {
             EventLogger.EventLogEntry(MessagesSource.esProductsGeneral, MessagesIds.INFO_E1, new[] { "an earlier start" });
-            int logged = EventCount((long)MessagesIds.INFO_E1);
+            int logged = TestMachine.EventCount((long)MessagesIds.INFO_E1);
             MethodInfo allEventsCheck = typeof(EToasterProcessor).GetMethod("allEventsCheck", BindingFlags.NonPublic | BindingFlags.Instance);
 
             allEventsCheck.Invoke(processor, null);
             allEventsCheck.Invoke(processor, null);
 
-            Assert.Equal(logged + 1, EventCount((long)MessagesIds.INFO_E1));
+            Assert.Equal(logged + 1, TestMachine.EventCount((long)MessagesIds.INFO_E1));
             Assert.Equal(CommonUtil.CheckAndLogEvents()[0], CommonUtilEventsHelper.GetMostRecentEventLogEntry((long)MessagesIds.INFO_E1).Message);
         }
 

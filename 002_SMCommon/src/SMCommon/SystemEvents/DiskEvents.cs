@@ -43,7 +43,7 @@ namespace SMCommon.SystemEvents
 			foreach (DriveInfo drive in DriveInfo.GetDrives())
 			{
 				DriveInfo info = drive;
-				if (info.Name == SMConstants.SystemDrive)
+				if (info.Name.TrimEnd('\\') == SMConstants.SystemDrive)
 				{
 					systemDriveSize = info.TotalSize;
 					break;

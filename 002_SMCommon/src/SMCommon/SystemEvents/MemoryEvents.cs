@@ -67,9 +67,9 @@ namespace SMCommon.SystemEvents
 		{
 			_callback = callback;
 			_totalMemory = GetTotalMemory();
-			// The threshold is 15% of the summed capacity, for example 16,000,000,000 gives
-			// 2,400,000,000.
-			_lowSpaceSetting = Convert.ToUInt64(_totalMemory * 0.15);
+			// The threshold is 15% of the summed capacity, in kilobytes as FreePhysicalMemory is,
+			// for example 16,000,000,000 bytes gives 2,343,750.
+			_lowSpaceSetting = Convert.ToUInt64(_totalMemory * 0.15 / 1024);
 			WqlEventQuery	 q = new
 				WqlEventQuery("__InstanceModificationEvent", new TimeSpan(0, 0, 1),
 							  string.Format(@"TargetInstance ISA 'Win32_OperatingSystem' AND TargetInstance.FreePhysicalMemory < {0}", _lowSpaceSetting));

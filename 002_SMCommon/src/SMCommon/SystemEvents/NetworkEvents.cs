@@ -229,7 +229,8 @@ namespace SMCommon.SystemEvents
 
         /// <summary>
         /// Runs "netsh wlan show interface" and reads lowercased lines. Only the first line
-        /// containing "state" is examined. Returns true when that line contains "connected".
+        /// containing "state" is examined. Returns true when that line says "connected", not
+        /// "disconnected".
         /// </summary>
         private static bool CheckIfConnectedOpenWifi()
         {
@@ -249,7 +250,7 @@ namespace SMCommon.SystemEvents
                 result = result.ToLower();
                 if (result.Contains("state"))
                 {
-                    if (result.Contains("connected"))
+                    if (result.Contains("connected") && !result.Contains("disconnected"))
                     {
                         bWiFiNetworkConnected = true;
                         //find out the SSID name
