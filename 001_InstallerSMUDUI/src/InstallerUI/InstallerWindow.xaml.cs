@@ -158,7 +158,7 @@ namespace InstallerUI
 			}
 			if (e.Percent >= 100)
 			{
-				while (InstallProgressLimit <= 100)
+				if (InstallProgressLimit <= 100)
 				{
 					Application.Current.Dispatcher.Invoke(new Action(() =>
 					{
