@@ -49,12 +49,12 @@ namespace SMCommon.Tests
         public void NotifyMemoryChanges_ReportsOnlyWhenFreeMemoryIsUnder15Percent()
         {
             // The monitor runs in a process of its own whose /proc/meminfo says what the test wants.
-            string probe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MonitorProbe.exe");
+            string probe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ActiveCareTrayApp.exe");
             string meminfo = Path.GetTempFileName();
             Func<int, string> runProbe = availableKilobytes =>
             {
                 File.WriteAllText(meminfo, $"MemTotal:        1000000 kB\nMemFree:          {availableKilobytes} kB\nMemAvailable:    {availableKilobytes} kB\n");
-                return TestMachine.Run($"timeout 5 unshare -m sh -c 'mount --bind {meminfo} /proc/meminfo && exec mono {probe}'", false).Trim();
+                return TestMachine.Run($"timeout 5 unshare -m sh -c 'mount --bind {meminfo} /proc/meminfo && exec mono {probe} memory'", false).Trim();
             };
 
             Assert.Equal("", runProbe(200000));
@@ -76,8 +76,7 @@ namespace SMCommon.Tests
         [Fact]
         public void NotifyOpenWifiConnection_AlertsOnAnAddressChangeOnlyWhileConnected()
         {
-            string path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "netsh") + ":" + path);
+            TestMachine.UseStubsOnPath();
             int alerts = TestMachine.EventCount((long)MessagesIds.SM_UNSECURE_NETWORK_CONNECT);
             var called = new ManualResetEventSlim();
             NetworkEvents.NotifyOpenWifiConnection((sender, e) => called.Set());
@@ -97,7 +96,6 @@ namespace SMCommon.Tests
             }
             finally
             {
-                Environment.SetEnvironmentVariable("PATH", path);
                 Environment.SetEnvironmentVariable("NETSH_WLAN_STATE", null);
             }
         }

@@ -17,6 +17,22 @@ namespace SMCommon.Tests
             }
         }
 
+        internal static string LastLogLine()
+        {
+            return System.IO.File.ReadLines(System.IO.Path.Combine(talnenia.Common.TalneniaFolderPaths.LogsFolder, "SMCommon.log")).Last();
+        }
+
+        /// <summary>
+        /// Puts the stand-ins for netsh and the URL opener first on PATH, for this process and what it starts.
+        /// </summary>
+        internal static void UseStubsOnPath()
+        {
+            string stubs = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stubs-path");
+            string path = Environment.GetEnvironmentVariable("PATH");
+            if (!path.StartsWith(stubs + ":"))
+                Environment.SetEnvironmentVariable("PATH", stubs + ":" + path);
+        }
+
         /// <summary>
         /// Runs a shell command and returns what it printed; a failing command throws.
         /// </summary>

@@ -32,7 +32,7 @@ namespace SMCommon
 
         private static TelemetryClient CreateTelemetryClient()
         {
-            TelemetryConfiguration active = TelemetryConfiguration.CreateDefault();
+            TelemetryConfiguration active = TelemetryConfiguration.Active;
 
             // Heartbeats are off here; "Heartbeat" events handled in the initializer come from the
             // app itself.

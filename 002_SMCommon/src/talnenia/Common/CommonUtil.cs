@@ -23,12 +23,13 @@ namespace talnenia.Common
         public static string LastToasterDisplayDateTimeFile = Path.Combine(TalneniaFolderPaths.AppDataFolder, "LastToasterDisplay.txt");
 
         /// <summary>
-        /// The first IPv4 gateway of an adapter that is up, or null.
+        /// The first IPv4 gateway of an adapter that is not down, or null. (Linux reports the
+        /// loopback adapter's state as unknown.)
         /// </summary>
         public static IPAddress GetDefaultGateway()
         {
             return NetworkInterface.GetAllNetworkInterfaces()
-                .Where(adapter => adapter.OperationalStatus == OperationalStatus.Up)
+                .Where(adapter => adapter.OperationalStatus != OperationalStatus.Down)
                 .SelectMany(adapter => adapter.GetIPProperties().GatewayAddresses)
                 .Select(gateway => gateway.Address)
                 .FirstOrDefault(address => address.AddressFamily == AddressFamily.InterNetwork && !address.Equals(IPAddress.Any));
@@ -68,7 +69,8 @@ namespace talnenia.Common
         }
 
         /// <summary>
-        /// Opens the URL in the given browser, or in the desktop's default browser for Unknown.
+        /// Opens the URL in the given browser, or in the desktop's default browser for Unknown: the
+        /// shell's on Windows, xdg-open elsewhere.
         /// </summary>
         public static void StartBrowserProcess(string url, WebBrowsers browser)
         {
@@ -80,8 +82,10 @@ namespace talnenia.Common
             string executable;
             if (executables.TryGetValue(browser, out executable))
                 Process.Start(executable, url);
-            else
+            else if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                 Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+            else
+                Process.Start("xdg-open", url);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
