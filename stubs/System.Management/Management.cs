@@ -181,16 +181,13 @@ namespace System.Management
 				case "win32_physicalmemory":
 					return new List<ManagementObject> { Create("Capacity", MemInfoKilobytes("MemTotal") * 1024) };
 				case "win32_operatingsystem":
-					var system = Create("FreePhysicalMemory", MemInfoKilobytes("MemAvailable"));
-					system.Properties["TotalVisibleMemorySize"] = MemInfoKilobytes("MemTotal");
-					return new List<ManagementObject> { system };
+					return new List<ManagementObject> { Create("FreePhysicalMemory", MemInfoKilobytes("MemAvailable")) };
 				case "win32_logicaldisk":
 					return DriveInfo.GetDrives().Where(drive => drive.IsReady).Select(drive =>
 					{
 						var disk = Create("DeviceID", drive.Name.TrimEnd('\\'));
 						disk.Properties["DriveType"] = WmiDriveType(drive.DriveType);
 						disk.Properties["FreeSpace"] = (ulong)drive.TotalFreeSpace;
-						disk.Properties["Size"] = (ulong)drive.TotalSize;
 						return disk;
 					}).ToList();
 				default:

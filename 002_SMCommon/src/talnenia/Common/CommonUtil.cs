@@ -69,20 +69,11 @@ namespace talnenia.Common
         }
 
         /// <summary>
-        /// Opens the URL in the given browser, or in the desktop's default browser for Unknown: the
-        /// shell's on Windows, xdg-open elsewhere.
+        /// Opens the URL in the desktop's default browser: the shell's on Windows, xdg-open elsewhere.
         /// </summary>
         public static void StartBrowserProcess(string url, WebBrowsers browser)
         {
-            var executables = new Dictionary<WebBrowsers, string>
-            {
-                { WebBrowsers.Chrome, "chrome" }, { WebBrowsers.FireFox, "firefox" }, { WebBrowsers.IExplore, "iexplore" },
-                { WebBrowsers.MicrosoftEdge, "msedge" }, { WebBrowsers.Opera, "opera" }, { WebBrowsers.Safari, "safari" }
-            };
-            string executable;
-            if (executables.TryGetValue(browser, out executable))
-                Process.Start(executable, url);
-            else if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                 Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
             else
                 Process.Start("xdg-open", url);
