@@ -151,8 +151,6 @@ namespace Microsoft.Win32.TaskScheduler
 		public Task RegisterTaskDefinition(string path, TaskDefinition definition, TaskCreation createType, string userId, string password, TaskLogonType logonType, string sddl)
 		{
 			string file = TaskService.FileOf(path);
-			if (File.Exists(file) ? (createType & TaskCreation.Update) == 0 : (createType & TaskCreation.Create) == 0)
-				throw new InvalidOperationException("Cannot register " + path + " with " + createType);
 			Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
 			File.WriteAllText(file, JsonConvert.SerializeObject(definition, TaskService.Json));
 			return new Task(TaskService.Normalize(path), definition);

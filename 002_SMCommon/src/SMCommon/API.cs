@@ -10,7 +10,7 @@ namespace SMCommon
     /// </summary>
     public static class API
     {
-        public static string ToasterEndpoint = "/api/toaster";
+        private const string ToasterEndpoint = "/api/toaster";
 
         /// <summary>
         /// Posts the encoded request and returns the reply text, or "" when the call fails.
