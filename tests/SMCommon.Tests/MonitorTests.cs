@@ -89,14 +89,17 @@ namespace SMCommon.Tests
                 Assert.Equal(alerts, TestMachine.EventCount((long)MessagesIds.SM_UNSECURE_NETWORK_CONNECT));
 
                 Environment.SetEnvironmentVariable("NETSH_WLAN_STATE", "connected");
+                Environment.SetEnvironmentVariable("NETSH_WLAN_SSID", "CoffeeShop-Guest");
                 TestMachine.Run("ip addr add 127.0.0.78/32 dev lo && ip addr del 127.0.0.78/32 dev lo");
                 Assert.True(called.Wait(10000));
                 Assert.Equal(alerts + 1, TestMachine.EventCount((long)MessagesIds.SM_UNSECURE_NETWORK_CONNECT));
+                Assert.Contains("Possible Suspicious Wi-Fi Access Detected - coffeeshop-guest\"", CommonUtilEventsHelper.GetMostRecentEventLogEntry((long)MessagesIds.SM_UNSECURE_NETWORK_CONNECT).Message);
                 Assert.Equal("9603:9603", NewestToasterShown());
             }
             finally
             {
                 Environment.SetEnvironmentVariable("NETSH_WLAN_STATE", null);
+                Environment.SetEnvironmentVariable("NETSH_WLAN_SSID", null);
             }
         }
     }

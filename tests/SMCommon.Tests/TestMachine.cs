@@ -11,6 +11,8 @@ namespace SMCommon.Tests
     {
         internal static int EventCount(long instanceId)
         {
+            if (!EventLog.Exists("Application"))
+                return 0;
             using (var log = new EventLog("Application"))
             {
                 return log.Entries.Cast<EventLogEntry>().Count(entry => entry.InstanceId == instanceId);

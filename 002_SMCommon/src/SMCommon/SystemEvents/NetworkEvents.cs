@@ -230,7 +230,7 @@ namespace SMCommon.SystemEvents
         /// <summary>
         /// Runs "netsh wlan show interface" and reads lowercased lines. Only the first line
         /// containing "state" is examined. Returns true when that line says "connected", not
-        /// "disconnected".
+        /// "disconnected"; the network's name is then read from the "ssid" line after it.
         /// </summary>
         private static bool CheckIfConnectedOpenWifi()
         {
@@ -253,8 +253,8 @@ namespace SMCommon.SystemEvents
                     if (result.Contains("connected") && !result.Contains("disconnected"))
                     {
                         bWiFiNetworkConnected = true;
-                        //find out the SSID name
-                        string ssidNameLine = result.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault(o => o.Contains("ssid") && !o.Contains("bssid"));
+                        //find out the SSID name in the lines after the state line
+                        string ssidNameLine = process.StandardOutput.ReadToEnd().ToLower().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault(o => o.Contains("ssid") && !o.Contains("bssid"));
                         string SSIDname = String.Empty;
                         if (ssidNameLine != null)
                         {

@@ -46,6 +46,8 @@ namespace talnenia.Common
         /// </summary>
         public static EventLogEntry GetMostRecentEventLogEntry(long instanceId)
         {
+            if (!EventLog.Exists("Application"))
+                return null;
             using (var log = new EventLog("Application"))
             {
                 return log.Entries.Cast<EventLogEntry>().LastOrDefault(entry => entry.InstanceId == instanceId);

@@ -50,7 +50,7 @@ namespace talnenia.Common
             {
                 if (dayOfWeek >= 0 && dayOfWeek <= 6)
                 {
-                    string curTimeStr = DateTime.Now.ToString(@"hh\:mm", CultureInfo.InvariantCulture);
+                    string curTimeStr = DateTime.Now.ToString(@"HH\:mm", CultureInfo.InvariantCulture);
 #pragma warning disable RECS0165
                     // If scheduleTime does not parse as hh:mm, the current time is used, so
                     // schedTimeSpan is always assigned. An empty scheduleTime never reaches the
