@@ -25,8 +25,9 @@ namespace Installer.Tests
         public void Install_CopiesThePayloadAndRegistersIt_UninstallRemovesBoth()
         {
             string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            string payload = Path.Combine(root, "Payload"), installFolder = Path.Combine(root, "Program");
+            string payload = Path.Combine(root, "Setup", "Payload"), installFolder = Path.Combine(root, "Program");
             Directory.CreateDirectory(Path.Combine(payload, "data"));
+            File.WriteAllText(Path.Combine(root, "Setup", "InstallerSMUDUI.exe"), "installer");
             foreach (string file in new[] { "SystemMechanic.exe", "SMCommon.dll", "ActiveCare.exe", Path.Combine("data", "defs.dat") })
                 File.WriteAllText(Path.Combine(payload, file), file);
             var installer = new ProductInstaller(payload, installFolder, "1.2.3.4");
@@ -39,21 +40,31 @@ namespace Installer.Tests
             Assert.Equal("data/defs.dat".Replace('/', Path.DirectorySeparatorChar), File.ReadAllText(Path.Combine(installFolder, "data", "defs.dat")));
             Assert.Equal(4, Directory.GetFiles(installFolder, "*", SearchOption.AllDirectories).Length);
             Assert.True(installer.IsInstalled);
+            string uninstaller;
             using (var entry = OpenUninstallEntry())
             {
                 Assert.Equal(installFolder, entry.GetValue("InstallLocation"));
                 Assert.Equal("1.2.3.4", entry.GetValue("DisplayVersion"));
+                uninstaller = ((string)entry.GetValue("UninstallString")).Split('"')[1];
             }
+            // The registered command starts a copy of the installer kept outside the install folder, without the payload.
+            string copyFolder = Path.GetDirectoryName(uninstaller);
+            Assert.Equal("installer", File.ReadAllText(uninstaller));
+            Assert.False(copyFolder.StartsWith(installFolder) || Directory.Exists(Path.Combine(copyFolder, "Payload")));
 
             File.Delete(Path.Combine(installFolder, "SMCommon.dll"));
             Assert.Equal((int)InstallResult.Success, installer.Upgrade(false));
             Assert.True(File.Exists(Path.Combine(installFolder, "SMCommon.dll")));
 
-            Assert.Equal((int)InstallResult.Success, installer.Uninstall(false));
+            // "/uninstall" from that copy, as App joins it there.
+            var copy = new ProductInstaller(Path.Combine(copyFolder, "Payload"), installFolder, "1.2.3.4");
+            Assert.Equal((int)InstallResult.Success, copy.Uninstall(false));
             Assert.False(Directory.Exists(installFolder));
             Assert.Null(OpenUninstallEntry());
-            Assert.Equal((int)InstallResult.Failure, installer.Uninstall(false));
+            Assert.True(File.Exists(uninstaller));
+            Assert.Equal((int)InstallResult.Failure, copy.Uninstall(false));
             Directory.Delete(root, true);
+            Directory.Delete(copyFolder, true);
         }
 
         [Fact]

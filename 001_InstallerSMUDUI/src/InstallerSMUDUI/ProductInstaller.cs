@@ -17,6 +17,12 @@ namespace InstallerSMUDUI
 		private static string UninstallKeyPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + SmartUpdaterConstants.SMUninstallGUID;
 		private const int VerboseLevel = 6;
 
+		/// <summary>
+		/// Where the installer keeps a copy of itself, outside the install folder, for the
+		/// registered uninstall command.
+		/// </summary>
+		private static string InstallerCopyFolder = Path.Combine(TalneniaFolderPaths.AppDataFolder, "Installer");
+
 		private readonly string payloadFolder;
 		private readonly string defaultInstallFolder;
 		private readonly string version;
@@ -61,9 +67,7 @@ namespace InstallerSMUDUI
 				string[] files = Directory.GetFiles(payloadFolder, "*", SearchOption.AllDirectories);
 				for (int index = 0; index < files.Length; index++)
 				{
-					string target = Path.Combine(InstallPath, files[index].Substring(payloadFolder.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
-					Directory.CreateDirectory(Path.GetDirectoryName(target));
-					File.Copy(files[index], target, true);
+					string target = CopyInto(payloadFolder, files[index], InstallPath);
 					Raise((IsUpgrade ? "Updating " : "Installing ") + Path.GetFileName(target), (index + 1) * 100 / files.Length);
 				}
 
@@ -121,16 +125,36 @@ namespace InstallerSMUDUI
 			}
 		}
 
+		/// <summary>
+		/// Copies the installer's own files (its folder without the payload) into InstallerCopyFolder
+		/// and registers that copy as the uninstall command, since the install folder holds no
+		/// installer and uninstalling removes it.
+		/// </summary>
 		private void Register(string installFolder)
 		{
+			string installerFolder = Path.GetDirectoryName(payloadFolder);
+			foreach (string file in Directory.GetFiles(installerFolder, "*", SearchOption.AllDirectories).Where(file => !file.StartsWith(payloadFolder + Path.DirectorySeparatorChar)))
+				CopyInto(installerFolder, file, InstallerCopyFolder);
+
 			using (RegistryKey key = OpenUninstallKey(true))
 			{
 				key.SetValue("DisplayName", ApplicationConstants.SMUDProductName);
 				key.SetValue("DisplayVersion", version);
 				key.SetValue("InstallLocation", installFolder);
-				key.SetValue("UninstallString", "\"" + Path.Combine(installFolder, "InstallerSMUDUI.exe") + "\" /uninstall");
+				key.SetValue("UninstallString", "\"" + Path.Combine(InstallerCopyFolder, "InstallerSMUDUI.exe") + "\" /uninstall");
 			}
 			Raise("Registered " + ApplicationConstants.SMUDProductName + " in " + installFolder, 0);
+		}
+
+		/// <summary>
+		/// Copies a file of sourceFolder to the same relative path under targetFolder, and returns that path.
+		/// </summary>
+		private static string CopyInto(string sourceFolder, string file, string targetFolder)
+		{
+			string target = Path.Combine(targetFolder, file.Substring(sourceFolder.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			File.Copy(file, target, true);
+			return target;
 		}
 
 		private static RegistryKey OpenUninstallKey(bool create)

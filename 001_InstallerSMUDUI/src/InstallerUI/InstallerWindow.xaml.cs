@@ -69,6 +69,7 @@ namespace InstallerUI
 			closeButton1.Click += OnClose;
 			closeButton2.Click += OnClose;
 			ConflictCloseButton.Click += OnClose;
+			CancelUninstallButton.Click += OnClose;
 		}
 
 		private void OnClose(object sender, RoutedEventArgs e)
@@ -350,10 +351,11 @@ namespace InstallerUI
 
 		private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
 		{
-			if (!e.Uri.AbsoluteUri.Contains("IGNORED"))
+			if (e.Uri.AbsoluteUri.IndexOf("IGNORED", StringComparison.OrdinalIgnoreCase) < 0)
 			{
 				// With .NET Framework defaults this hands the URI to the shell, which opens the
-				// default browser. Links still holding the placeholder URI are never opened.
+				// default browser. Links still holding the placeholder URI, whose host Uri
+				// lowercases, are never opened.
 				Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
 			}
 			// Marking the event handled stops WPF from trying to navigate the hosting window
