@@ -62,15 +62,13 @@ namespace SMCommon.Tests
             File.Delete(meminfo);
         }
 
-        private static string NewestToasterShown()
+        private static string NewestToasterShown(DateTime since)
         {
-            for (int tries = 0; tries < 50; tries++, Thread.Sleep(200))
-            {
-                var shown = CommonUtilEventsHelper.GetMostRecentEventLogEntry((long)MessagesIds.TOASTER_SHOW);
-                if (shown != null && shown.TimeGenerated > DateTime.Now.AddSeconds(-30) && shown.Message == "9603:9603")
-                    return shown.Message;
-            }
-            return null;
+            // The helper writes its display date after its event, so the log, which another process
+            // must not be writing while it is read, is read once the helper has done both.
+            for (int tries = 0; tries < 50 && CommonUtil.ReadLastToasterDisplayDateTime() < since; tries++)
+                Thread.Sleep(200);
+            return CommonUtilEventsHelper.GetMostRecentEventLogEntry((long)MessagesIds.TOASTER_SHOW)?.Message;
         }
 
         [Fact]
@@ -88,18 +86,27 @@ namespace SMCommon.Tests
                 Assert.False(called.Wait(3000));
                 Assert.Equal(alerts, TestMachine.EventCount((long)MessagesIds.SM_UNSECURE_NETWORK_CONNECT));
 
+                // A secured network is no alert.
                 Environment.SetEnvironmentVariable("NETSH_WLAN_STATE", "connected");
+                Environment.SetEnvironmentVariable("NETSH_WLAN_AUTH", "WPA2-Personal");
+                TestMachine.Run("ip addr add 127.0.0.79/32 dev lo && ip addr del 127.0.0.79/32 dev lo");
+                Assert.False(called.Wait(3000));
+                Assert.Equal(alerts, TestMachine.EventCount((long)MessagesIds.SM_UNSECURE_NETWORK_CONNECT));
+
+                Environment.SetEnvironmentVariable("NETSH_WLAN_AUTH", null);
                 Environment.SetEnvironmentVariable("NETSH_WLAN_SSID", "CoffeeShop-Guest");
+                DateTime since = DateTime.Now;
                 TestMachine.Run("ip addr add 127.0.0.78/32 dev lo && ip addr del 127.0.0.78/32 dev lo");
                 Assert.True(called.Wait(10000));
+                Assert.Equal("9603:9603", NewestToasterShown(since));
                 Assert.Equal(alerts + 1, TestMachine.EventCount((long)MessagesIds.SM_UNSECURE_NETWORK_CONNECT));
                 Assert.Contains("Possible Suspicious Wi-Fi Access Detected - coffeeshop-guest\"", CommonUtilEventsHelper.GetMostRecentEventLogEntry((long)MessagesIds.SM_UNSECURE_NETWORK_CONNECT).Message);
-                Assert.Equal("9603:9603", NewestToasterShown());
             }
             finally
             {
                 Environment.SetEnvironmentVariable("NETSH_WLAN_STATE", null);
                 Environment.SetEnvironmentVariable("NETSH_WLAN_SSID", null);
+                Environment.SetEnvironmentVariable("NETSH_WLAN_AUTH", null);
             }
         }
     }

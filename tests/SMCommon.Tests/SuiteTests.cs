@@ -85,6 +85,19 @@ namespace SMCommon.Tests
                 Thread.Sleep(100);
             Assert.False(first.Started);
             Assert.False(second.Started);
+
+            // Started again after a Stop, the listener waits for signals once more.
+            secondTold.Reset();
+            Assert.True(second.Start());
+            Thread.Sleep(300);
+            for (int tries = 0; tries < 10 && !secondTold.IsSet; tries++)
+            {
+                first.Trigger();
+                secondTold.Wait(500);
+            }
+            Assert.True(secondTold.IsSet);
+            Assert.True(second.Started);
+            second.Stop();
         }
     }
 }

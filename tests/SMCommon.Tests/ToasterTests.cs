@@ -115,6 +115,14 @@ namespace SMCommon.Tests
             EventLogger.EventLogEntry(MessagesSource.enSystemMechanic, MessagesIds.SM_LOW_DISKSPACE, new[] { "Disk full" });
             var textEntry = CommonUtilEventsHelper.GetMostRecentEventLogEntry((long)MessagesIds.SM_LOW_DISKSPACE);
 
+            // A nested object is merged whole; a braced span that is not JSON is plain text.
+            EventLogger.EventLogEntry(MessagesSource.enSystemMechanic, MessagesIds.SM_LOW_DISKSPACE, new[] { "{\"Disk\":{\"Free\":5}}" });
+            var request = JObject.Parse(Utils.GetRequest(ToasterType.Popup, CommonUtilEventsHelper.GetMostRecentEventLogEntry((long)MessagesIds.SM_LOW_DISKSPACE)));
+            Assert.Equal(5, (int)request["Disk"]["Free"]);
+            EventLogger.EventLogEntry(MessagesSource.enSystemMechanic, MessagesIds.SM_LOW_DISKSPACE, new[] { "Scan {6F9619FF-8B86-D011-B42D-00C04FC964FF} done" });
+            request = JObject.Parse(Utils.GetRequest(ToasterType.Popup, CommonUtilEventsHelper.GetMostRecentEventLogEntry((long)MessagesIds.SM_LOW_DISKSPACE)));
+            Assert.True((bool)request["Scan{6F9619FF-8B86-D011-B42D-00C04FC964FF}done"]);
+
             var service = new ToasterService.ToasterService();
             service.Start(ApplicationConstants.EntitlementServiceHost + "/");
             try

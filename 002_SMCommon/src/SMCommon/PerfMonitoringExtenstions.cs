@@ -3,8 +3,8 @@ namespace SMCommon
     static class PerfMonitoringExtenstions
     {
         /// <summary>
-        /// Takes the executable path from the first WMI result for this process id. Returns null
-        /// when no instance matches or its value is null.
+        /// Takes the executable path from the first WMI result for this process id, else from the
+        /// process's main module. Returns null when neither gives a path.
         /// </summary>
         public static string GetMainModuleFileName(this System.Diagnostics.Process process)
         {
@@ -23,7 +23,15 @@ namespace SMCommon
 
             if (fileName == null)
             {
-                var processModule = process.MainModule;
+                try
+                {
+                    var processModule = process.MainModule;
+                    fileName = processModule?.FileName;
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    // An inaccessible or other-bitness process's main module cannot be read.
+                }
             }
 
             return fileName;

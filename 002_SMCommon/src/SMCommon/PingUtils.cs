@@ -88,14 +88,10 @@ namespace SMCommon
 
         /// <summary>
         /// Decrements for every completion, including timeouts and failures, so the wait in Ping
-        /// can finish.
+        /// can finish. A found host is reported before the decrement, so before the scan finishes.
         /// </summary>
         private static void OnPingCompleted(object sender, PingCompletedEventArgs e)
         {
-            lock (pendingLock)
-            {
-                pendingPings--;
-            }
             if ((e.Reply?.Status ?? IPStatus.Unknown) == IPStatus.Success)
             {
                 string str = string.Empty;
@@ -105,6 +101,10 @@ namespace SMCommon
                     str = A.ce71e2c32c2ef2c909d68c64a7a9b9335.c545c576ba572c805d952551d9aaa738a(0x814);
                 }
                 SMCommon.PingUtils.OnLANHostFound?.Invoke(str + e.Reply.Address.ToString());
+            }
+            lock (pendingLock)
+            {
+                pendingPings--;
             }
         }
 

@@ -93,6 +93,9 @@ namespace SMCommon.SystemEvents
 
         private static void OnTillNetworkStabilizeElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {     
+            // Removed first, so each tick leaves one subscription of each handler.
+            PingUtils.OnLANHostFound            -= OnLANHostFoundCallback;
+            PingUtils.OnLANHostScanFinished     -= new LANHostFinishedDelegate(OnLANHostScanFinishedCallback);
             PingUtils.OnLANHostFound            += OnLANHostFoundCallback;
             PingUtils.OnLANHostScanFinished     += new LANHostFinishedDelegate(OnLANHostScanFinishedCallback);
             PingUtils.Ping(_subnetMask);
@@ -230,13 +233,14 @@ namespace SMCommon.SystemEvents
         /// <summary>
         /// Runs "netsh wlan show interface" and reads lowercased lines. Only the first line
         /// containing "state" is examined. Returns true when that line says "connected", not
-        /// "disconnected"; the network's name is then read from the "ssid" line after it.
+        /// "disconnected", and the "authentication" line after it says "open"; the network's name
+        /// is then read from the "ssid" line after it.
         /// </summary>
         private static bool CheckIfConnectedOpenWifi()
         {
             bool	bWiFiNetworkConnected = false;
 
-            Process	process = new Process(); ;
+            using Process	process = new Process(); ;
             process.StartInfo.FileName = @"netsh";
             process.StartInfo.Arguments = "wlan show interface";
             process.StartInfo.UseShellExecute = false;
@@ -252,9 +256,11 @@ namespace SMCommon.SystemEvents
                 {
                     if (result.Contains("connected") && !result.Contains("disconnected"))
                     {
-                        bWiFiNetworkConnected = true;
-                        //find out the SSID name in the lines after the state line
-                        string ssidNameLine = process.StandardOutput.ReadToEnd().ToLower().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault(o => o.Contains("ssid") && !o.Contains("bssid"));
+                        //find out the SSID name and the authentication in the lines after the state line
+                        string[] lines = process.StandardOutput.ReadToEnd().ToLower().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                        // Only a network whose authentication is open is unsecured.
+                        bWiFiNetworkConnected = lines.Any(o => o.Contains("authentication") && o.Split(':').Last().Trim() == "open");
+                        string ssidNameLine = lines.FirstOrDefault(o => o.Contains("ssid") && !o.Contains("bssid"));
                         string SSIDname = String.Empty;
                         if (ssidNameLine != null)
                         {
@@ -262,7 +268,8 @@ namespace SMCommon.SystemEvents
                             SSIDname = ssidNameLine.Split(new[] { ":" }, StringSplitOptions.RemoveEmptyEntries)[1].TrimStart(new char[] { });
                         }
 
-                        DoCopyUnsecureNetworkToPickupFile(SSIDname);
+                        if (bWiFiNetworkConnected)
+                            DoCopyUnsecureNetworkToPickupFile(SSIDname);
                     }
                     break;
                 }

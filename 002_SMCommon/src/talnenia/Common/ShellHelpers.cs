@@ -179,6 +179,9 @@ namespace talnenia.Common
                     }
                 };
                 process.Start();
+                // The redirected output is read to its end, so a child that writes much never
+                // blocks on a full pipe.
+                process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 succeeded = process.ExitCode == 0;
                 process.Close();

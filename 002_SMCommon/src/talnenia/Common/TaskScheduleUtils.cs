@@ -61,7 +61,7 @@ namespace talnenia.Common
                     // DaysOfTheWeek flags start at Sunday = 1, while System.DayOfWeek starts at
                     // Sunday = 0. So 1 << dow maps one to the other, e.g. Wednesday (3) becomes 8.
                     DaysOfTheWeek DOW = (DaysOfTheWeek)(1 << dayOfWeek);
-                    TaskService tasksrv = new TaskService();
+                    using TaskService tasksrv = new TaskService();
 
                     // The suffix is the English enum name, e.g. "Sunday".
                     // DeleteDailySmartActiveCareTask builds the same name, so both must stay in
@@ -139,7 +139,7 @@ namespace talnenia.Common
                 {
 
                     string taskName = TaskSchedulerConstants.SmartScanTaskName + ((System.DayOfWeek)dayOfWeek).ToString();
-                    TaskService tasksrv = new TaskService();
+                    using TaskService tasksrv = new TaskService();
                     if (tasksrv.GetTask(CommonConstants.TaskRoot + taskName) != null)
                     {
                         tasksrv.RootFolder.DeleteTask(CommonConstants.TaskRoot + taskName, false);

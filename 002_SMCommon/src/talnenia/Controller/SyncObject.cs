@@ -96,6 +96,8 @@ namespace talnenia.Controller
 
             try
             {
+                // A Stop before this left the terminate event set; the new listener must wait again.
+                eventHandleTerminate.Reset();
                 Task task = new Task(() => Run());
                 task.Start();
             }

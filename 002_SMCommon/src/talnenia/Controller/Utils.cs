@@ -503,11 +503,11 @@ namespace talnenia.Controller
 
         private static JObject MergeEventMessage(JObject request, EventLogEntry eventLogEntry)
         {
-            // jsonEnd is one past the first '}', so a message with no '}' gives 0 and fails the
-            // length test below. Only a flat object can be read: a nested object is cut off at its
-            // first '}', and JObject.Parse then throws to the caller.
+            // jsonEnd is one past the last '}', so a message with no '}' gives 0 and fails the
+            // length test below, and a nested object is read whole. A span that is not JSON, such
+            // as a GUID, falls through to the plain-text handling.
             int jsonStart = eventLogEntry.Message.IndexOf('{');
-            int jsonEnd = eventLogEntry.Message.IndexOf('}') + 1;
+            int jsonEnd = eventLogEntry.Message.LastIndexOf('}') + 1;
             if (jsonStart != -1)
             {
                 if (jsonEnd != -1)
@@ -516,13 +516,19 @@ namespace talnenia.Controller
                     // and fall through to the plain-text handling.
                     if (jsonEnd - jsonStart > 3)
                     {
-                        JObject messageJson = JObject.Parse(eventLogEntry.Message.Substring(jsonStart, jsonEnd - jsonStart));
-                        foreach (var property in messageJson)
+                        try
                         {
-                            // Keys from the message overwrite request fields of the same name.
-                            request[property.Key] = property.Value;
+                            JObject messageJson = JObject.Parse(eventLogEntry.Message.Substring(jsonStart, jsonEnd - jsonStart));
+                            foreach (var property in messageJson)
+                            {
+                                // Keys from the message overwrite request fields of the same name.
+                                request[property.Key] = property.Value;
+                            }
+                            return request;
                         }
-                        return request;
+                        catch (JsonReaderException)
+                        {
+                        }
                     }
                 }
             }
