@@ -466,10 +466,8 @@ namespace talnenia.Controller
         {
             // Requests without an event carry instance id 0.
             Int64 instanceId = eventLogEntry == null ? 0 : eventLogEntry.InstanceId;
-            // The eight values are passed by position. Their order and types must match the
-            // generic arguments, or fields land under the wrong names.
-            JObject request = JObject.FromObject(new cbfd7c5c51204b5bb298fbe9ae470f2b2<String, String, String, String, String, Int32, Int64, Int32>(
-                EntitlementController.ProductId, EntitlementController.ECommId, EntitlementController.SerialNumber, EntitlementController.ProductVersion, Common.Settings.AppData.Language, EntitlementController.ActiveProduct.SegmentId, instanceId, (Int32)toasterType));
+            JObject request = JObject.FromObject(new {
+                ProductId = EntitlementController.ProductId, ECommId = EntitlementController.ECommId, SerialNumber = EntitlementController.SerialNumber, ProductVersion = EntitlementController.ProductVersion, Language = Common.Settings.AppData.Language, SegmentId = EntitlementController.ActiveProduct.SegmentId, InstanceId = instanceId, ToasterType = (Int32)toasterType });
             talnenia.Common.Logging.Log(c545c576ba572c805d952551d9aaa738a(18545) + instanceId.ToString() + c545c576ba572c805d952551d9aaa738a(18590) + EntitlementController.ActiveProduct.SegmentId.ToString(), Category.Info, Priority.Medium);
 
             if (eventLogEntry != null)
@@ -483,8 +481,8 @@ namespace talnenia.Controller
         public static string GetRequest(ToasterType toasterType, InstalledProduct installedProduct = InstalledProduct.SystemMechanic)
         {
             Int64 instanceId = 0;
-            JObject request = JObject.FromObject(new cbfd7c5c51204b5bb298fbe9ae470f2b2<String, String, String, String, String, Int32, Int64, Int32>(
-                EntitlementController.ProductId, EntitlementController.ECommId, EntitlementController.SerialNumber, EntitlementController.ProductVersion, Common.Settings.AppData.Language, EntitlementController.ActiveProduct.SegmentId, instanceId, (Int32)toasterType));
+            JObject request = JObject.FromObject(new {
+                ProductId = EntitlementController.ProductId, ECommId = EntitlementController.ECommId, SerialNumber = EntitlementController.SerialNumber, ProductVersion = EntitlementController.ProductVersion, Language = Common.Settings.AppData.Language, SegmentId = EntitlementController.ActiveProduct.SegmentId, InstanceId = instanceId, ToasterType = (Int32)toasterType });
             talnenia.Common.Logging.Log(c545c576ba572c805d952551d9aaa738a(18545) + instanceId.ToString() + c545c576ba572c805d952551d9aaa738a(18590) + EntitlementController.ActiveProduct.SegmentId.ToString(), Category.Info, Priority.Medium);
 
             return request.ToString();
