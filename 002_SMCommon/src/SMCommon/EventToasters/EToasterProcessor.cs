@@ -350,9 +350,9 @@ namespace SMCommon.EventToasters
             if (messagePart != null)
             {
                 // check for not duplicate
-                System.Diagnostics.EventLogEntry myEntry = CommonUtilEventsHelper.GetMostRecentEventLogEntry(9000L);
+                System.Diagnostics.EventLogEntry myEntry = CommonUtilEventsHelper.GetMostRecentEventLogEntry((long)MessagesIds.INFO_E1);
                 // Duplicate guard: the message is logged again only if it differs from the newest
-                // event 9000 entry, and only the first message part is compared. With no such
+                // INFO_E1 entry, and only the first message part is compared. With no such
                 // entry it is always logged.
                 if (myEntry != null)
                 {
@@ -805,9 +805,9 @@ namespace SMCommon.EventToasters
                     iExpando.LastEValuate = talnenia.Common.Settings.UserData.LastNetBoosterOptimization.ToString();
                 EventLogger.EventLogEntry(MessagesSource.enSystemMechanic, MessagesIds.SMP_NETBOOSTERCHECK, iExpando);
 
-                // The NetBooster toaster uses the fixed definition id 1208; if ToasterList has
-                // none, nothing is queued.
-                EToastersEvent inEvent = ToasterList.Where(e => e.EventId == 1208).FirstOrDefault();
+                // The NetBooster toaster uses the fixed definition id SMP_NETBOOSTERCHECK; if
+                // ToasterList has none, nothing is queued.
+                EToastersEvent inEvent = ToasterList.Where(e => e.EventId == (int)MessagesIds.SMP_NETBOOSTERCHECK).FirstOrDefault();
                 EBTDisplayObject foundItem = null;
                 if (inEvent != null)
                 {
@@ -815,7 +815,7 @@ namespace SMCommon.EventToasters
                 }
                 if (foundItem == null)
                 {
-                    Logging.Log("ProcessToasters - Generating EBT - EventId: " + 1208.ToString() + " - EBTDTO is empty, rule not applied! Skipping this event.", Category.Info, Priority.Low);
+                    Logging.Log("ProcessToasters - Generating EBT - EventId: " + ((int)MessagesIds.SMP_NETBOOSTERCHECK).ToString() + " - EBTDTO is empty, rule not applied! Skipping this event.", Category.Info, Priority.Low);
                     return;
                 }
 
@@ -1270,11 +1270,11 @@ namespace SMCommon.EventToasters
         /// </summary>		
         private void SaveToasterHistory(EBTDisplayObject eBTDTO)
         {
-            // The hint id comes from the most recent event 8000 entry, read as the text before its
+            // The hint id comes from the most recent TOASTER_SHOW entry, read as the text before its
             // first DelimiterSingleColon. With no such entry no history is written at all. A
             // message without the delimiter gives hint id 0. A non-numeric prefix or event id
             // throws, is only logged, and nothing is saved.
-            var Event = CommonUtilEventsHelper.GetMostRecentEventLogEntry(8000);
+            var Event = CommonUtilEventsHelper.GetMostRecentEventLogEntry((long)MessagesIds.TOASTER_SHOW);
 
             if (Event == null)
                 return;

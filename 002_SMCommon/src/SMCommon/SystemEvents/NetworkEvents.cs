@@ -289,7 +289,7 @@ namespace SMCommon.SystemEvents
             dynObject._suspiciousUnsecureNetworkName = suspiciousWifiSSid;
             EventLogger.LogEvent(MessagesSource.enSystemMechanic, MessagesIds.SM_UNSECURE_NETWORK_CONNECT, dynObject);
 
-            bool bResult = ToasterUtils.DisplayToaster(9603, true, false);
+            ToasterUtils.DisplayToaster((int)MessagesIds.SM_UNSECURE_NETWORK_CONNECT, true, false);
         }
 
         private sealed class NetworkEventsWithRouterFound
