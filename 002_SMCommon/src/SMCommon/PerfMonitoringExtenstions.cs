@@ -15,8 +15,7 @@ namespace SMCommon
             {
                 foreach (System.Management.ManagementObject managementObject in searcher.Get())
                 {
-                    var mainModule = managementObject[A.ce71e2c32c2ef2c909d68c64a7a9b9335.c545c576ba572c805d952551d9aaa738a(0x924)];
-                    fileName = mainModule?.ToString();
+                    fileName = managementObject[A.ce71e2c32c2ef2c909d68c64a7a9b9335.c545c576ba572c805d952551d9aaa738a(0x924)]?.ToString();
                     break;
                 }
             }
@@ -25,8 +24,7 @@ namespace SMCommon
             {
                 try
                 {
-                    var processModule = process.MainModule;
-                    fileName = processModule?.FileName;
+                    fileName = process.MainModule?.FileName;
                 }
                 catch (System.ComponentModel.Win32Exception)
                 {

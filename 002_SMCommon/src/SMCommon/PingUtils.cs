@@ -29,41 +29,39 @@ namespace SMCommon
 
         public static void Ping(string baseIP)
         {
-            CreatePingers(SMCommon.PingUtils.hostCount);
-            PingOptions pingOptions = new PingOptions(SMCommon.PingUtils.hostCount, true);
+            CreatePingers(hostCount);
+            PingOptions pingOptions = new PingOptions(hostCount, true);
             byte[] buffer = new ASCIIEncoding().GetBytes(A.ce71e2c32c2ef2c909d68c64a7a9b9335.c545c576ba572c805d952551d9aaa738a(0x801));
-            System.Threading.SpinWait spinWait = default(System.Threading.SpinWait);
+            SpinWait spinWait = default(SpinWait);
             int i = 1;
             try
             {
-                lock (SMCommon.PingUtils.pingersLock)
+                lock (pingersLock)
                 {
-                    foreach (Ping ping in SMCommon.PingUtils.pingers)
+                    foreach (Ping ping in pingers)
                     {
                         // i starts at 1 and rises once per pinger, so the suffix of the last
                         // pinger equals hostCount.
-                        SMCommon.PingUtils.currentAddress = baseIP + i.ToString();
+                        currentAddress = baseIP + i.ToString();
                         try
                         {
-                            ping.SendAsync(SMCommon.PingUtils.currentAddress, SMCommon.PingUtils.pingTimeout, buffer, pingOptions, null);
+                            ping.SendAsync(currentAddress, pingTimeout, buffer, pingOptions, null);
                             // The count rises only after SendAsync returns, so a send that throws
                             // is never counted and never waited for.
-                            lock (SMCommon.PingUtils.pendingLock)
+                            lock (pendingLock)
                             {
-                                SMCommon.PingUtils.pendingPings++;
+                                pendingPings++;
                             }
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
-                            _ = ex.Message;
                         }
                         i++;
                     }
                 }
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                _ = exception.Message;
             }
             // Spins until OnPingCompleted has decremented the count for every counted send.
             while (pendingPings > 0)
@@ -75,7 +73,7 @@ namespace SMCommon
 
         private static void CreatePingers(int count)
         {
-            lock (SMCommon.PingUtils.pingersLock)
+            lock (pingersLock)
             {
                 for (int i = 1; i <= count; i++)
                 {
@@ -100,7 +98,7 @@ namespace SMCommon
                 {
                     str = A.ce71e2c32c2ef2c909d68c64a7a9b9335.c545c576ba572c805d952551d9aaa738a(0x814);
                 }
-                SMCommon.PingUtils.OnLANHostFound?.Invoke(str + e.Reply.Address.ToString());
+                OnLANHostFound?.Invoke(str + e.Reply.Address.ToString());
             }
             lock (pendingLock)
             {
@@ -128,7 +126,7 @@ namespace SMCommon
             // These run outside the try, so the list is emptied and the finished event is raised
             // even when disposal throws.
             pingers.Clear();
-            SMCommon.PingUtils.OnLANHostScanFinished?.Invoke();
+            OnLANHostScanFinished?.Invoke();
         }
     }
 }

@@ -82,7 +82,7 @@ namespace SMCommon
             }
             catch (Exception ex)
             {
-                int rc = Logging.Log(ex, Category.Exception, Priority.Medium);
+                Logging.Log(ex, Category.Exception, Priority.Medium);
             }
         }
 
@@ -269,13 +269,13 @@ namespace SMCommon
         }
 
         // check extension reg key
-        private bool ChromeKeyExist(RegistryHive registryHive, string v)
+        private bool ChromeKeyExist(RegistryHive registryHive, string subKeyPath)
         {
             bool value;
             // Uses the 64-bit view so a 32-bit process is not redirected to WOW6432Node.
             // OpenSubKey returns null when the key is absent.
             using (RegistryKey regKey = RegistryKey.OpenBaseKey(registryHive, RegistryView.Registry64))
-            using (RegistryKey registryKey = regKey.OpenSubKey(v))
+            using (RegistryKey registryKey = regKey.OpenSubKey(subKeyPath))
                 value = registryKey != null;
             return value;
 

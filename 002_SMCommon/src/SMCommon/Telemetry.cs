@@ -94,7 +94,7 @@ namespace SMCommon
             cli.Context.User.Id = Utils.GetMachineID(false);
 
             AppCommandLine cl = new AppCommandLine();
-            var res = cl.Validate(Environment.GetCommandLineArgs());
+            cl.Validate(Environment.GetCommandLineArgs());
 
             // True if either command-line flag is set.
             cli.Context.GlobalProperties["IsActiveCare2"] = (cl.IsActiveCare2 || cl.IsActiveCare).ToString();
@@ -142,7 +142,7 @@ namespace SMCommon
                     Assembly assemb = Assembly.GetEntryAssembly();
 
                     AppCommandLine cl = new AppCommandLine();
-                    var res = cl.Validate(Environment.GetCommandLineArgs());
+                    cl.Validate(Environment.GetCommandLineArgs());
 
                     // Local time in 12-hour format with AM/PM, for example 03/14/2024 02:05:09.123
                     // PM.

@@ -25,9 +25,8 @@ namespace SMCommon
 
 		public void Process(ITelemetry item)
 		{
-			if (item is EventTelemetry telemetry)
+			if (item is EventTelemetry evt)
 			{
-				var evt = item as EventTelemetry;
 				if (evt.Name.Equals("ToolResults", StringComparison.OrdinalIgnoreCase) && _isTray)
 				{
 					// An event is dropped if any property value is exactly "1" or "3".

@@ -511,7 +511,7 @@ namespace SMCommon.EventToasters
 
             Logging.Log("Done and returning from ShowProcessingEventToastersThread...Checking power.", Category.Info, Priority.Low);
 
-            bool s = allDone.Set();
+            allDone.Set();
 
         }
 
@@ -588,7 +588,7 @@ namespace SMCommon.EventToasters
                     OrderId = 0,
                     Priority = 0,
                 };
-                bool isValid = IsValidEBT(curEventTrialLic);
+                IsValidEBT(curEventTrialLic);
             }
 
             if (EntitlementController.ActiveProduct.ProductId.Equals(CommonConstants.ProductIdSystemMechanicPro))
@@ -605,7 +605,7 @@ namespace SMCommon.EventToasters
                     Priority = 0,
                 };
 
-                bool isValid = IsValidEBT(curEventTrialLic);
+                IsValidEBT(curEventTrialLic);
             }
 
 
@@ -623,7 +623,7 @@ namespace SMCommon.EventToasters
                     Priority = 0,
                 };
 
-                bool isValid = IsValidEBT(curEventTrialLic);
+                IsValidEBT(curEventTrialLic);
             }
         }
 
@@ -868,7 +868,7 @@ namespace SMCommon.EventToasters
                                     MinimumToasterInterval = 480; }
 
                                 //format last toaster + interval
-                                DateTime dueDateTime = LastToasterDT.AddMinutes((double)(this.MinimumToasterInterval));
+                                DateTime dueDateTime = LastToasterDT.AddMinutes(this.MinimumToasterInterval);
 
                                 // Both the item's own time and the spacing must have passed. With
                                 // a last display at 10:00 and interval 480, the due time is 18:00.
@@ -1098,8 +1098,7 @@ namespace SMCommon.EventToasters
             // Serialises the whole queue, not one item. SetToastersQueue and
             // SetToasterQueueMatched call this while holding critEventToasterTimeQueue, so this
             // lock is taken second. On failure the setting keeps its previous contents.
-            Object thisLock = critEventToasterDisplayQueue;
-            lock (thisLock)
+            lock (critEventToasterDisplayQueue)
             {
                 try
                 {
@@ -1228,7 +1227,7 @@ namespace SMCommon.EventToasters
                     // is not moved.
                     if (diff.TotalHours < curEvent.Delayed)
                     {
-                        eBTDTO.DisplayDateTime = eBTDTO.DisplayDateTime.AddHours((double)(curEvent.Delayed));
+                        eBTDTO.DisplayDateTime = eBTDTO.DisplayDateTime.AddHours(curEvent.Delayed);
                         Logging.Log(String.Format(@"EventId: {0} will be delayed to display on {1}", curEvent.EventId, eBTDTO.DisplayDateTime.ToString()), Category.Info, Priority.Medium);
                     }
 

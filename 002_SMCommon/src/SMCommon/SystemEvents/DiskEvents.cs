@@ -42,10 +42,9 @@ namespace SMCommon.SystemEvents
 			long	 systemDriveSize = 0;
 			foreach (DriveInfo drive in DriveInfo.GetDrives())
 			{
-				DriveInfo info = drive;
-				if (info.Name.TrimEnd('\\') == SMConstants.SystemDrive)
+				if (drive.Name.TrimEnd('\\') == SMConstants.SystemDrive)
 				{
-					systemDriveSize = info.TotalSize;
+					systemDriveSize = drive.TotalSize;
 					break;
 				}
 			}

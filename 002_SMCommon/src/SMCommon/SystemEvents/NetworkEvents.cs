@@ -181,9 +181,9 @@ namespace SMCommon.SystemEvents
             try
             {
                 // Keeps each IP only once per scan.
-                bFind = _lanHostListDuringScanning.Any(cmp.isRouterMACStored);
+                bFind = _lanHostListDuringScanning.Any(cmp.isRouterIPStored);
             }
-            catch(Exception _ex)
+            catch(Exception)
             {
                 bFind = false;
             }
@@ -240,13 +240,13 @@ namespace SMCommon.SystemEvents
         {
             bool	bWiFiNetworkConnected = false;
 
-            using Process	process = new Process(); ;
+            using Process	process = new Process();
             process.StartInfo.FileName = @"netsh";
             process.StartInfo.Arguments = "wlan show interface";
             process.StartInfo.UseShellExecute = false;
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.RedirectStandardOutput = true;
-            bool		bStart = process.Start();
+            process.Start();
             string		result;
             while (!(process.StandardOutput.EndOfStream))
             {
@@ -265,7 +265,7 @@ namespace SMCommon.SystemEvents
                         if (ssidNameLine != null)
                         {
                             // Takes the text after the first colon.
-                            SSIDname = ssidNameLine.Split(new[] { ":" }, StringSplitOptions.RemoveEmptyEntries)[1].TrimStart(new char[] { });
+                            SSIDname = ssidNameLine.Split(new[] { ":" }, StringSplitOptions.RemoveEmptyEntries)[1].TrimStart();
                         }
 
                         if (bWiFiNetworkConnected)
@@ -299,7 +299,7 @@ namespace SMCommon.SystemEvents
             /// <summary>
             /// Compares IP strings exactly.
             /// </summary>
-            internal bool isRouterMACStored(string sStored)
+            internal bool isRouterIPStored(string sStored)
             {
                 return sStored == routerIP;
             }

@@ -33,7 +33,7 @@ namespace talnenia.Common
             AddParameter("notray", "", "", "");
         }
 
-        #region Public Features Command line parameters */
+        #region Public Features Command line parameters
 
         public string MachineID
         {
@@ -165,9 +165,7 @@ namespace talnenia.Common
                 CommandLine.Parameter item = GetParameter("profile");
                 // Unlike the other string properties, this returns null rather than "" when there
                 // is no item.
-                var ret = item?.Value;
-
-                return ret;
+                return item?.Value;
             }
         }
 

@@ -203,7 +203,7 @@ namespace talnenia.Common
                         tasknow.Principal.GroupId = @"BUILTIN\Users";
 
                         // Register the task
-                        var task = tasksrv.RootFolder.RegisterTaskDefinition(CommonConstants.TaskRoot + taskName, tasknow,
+                        tasksrv.RootFolder.RegisterTaskDefinition(CommonConstants.TaskRoot + taskName, tasknow,
                                                                              TaskCreation.CreateOrUpdate,
                                                                              null,
                                                                              null, TaskLogonType.InteractiveToken, null);

@@ -150,7 +150,7 @@ namespace talnenia.Controller
             }
             catch (System.Exception ex)
             {
-                var logResult = Common.Logging.Log(Common.CommonUtil.GetCurrentMethodName(), ex, Category.Exception, Priority.Medium, false);
+                Common.Logging.Log(Common.CommonUtil.GetCurrentMethodName(), ex, Category.Exception, Priority.Medium, false);
             }
 
             return biosInfo.ToString();
@@ -490,8 +490,7 @@ namespace talnenia.Controller
 
         private static string RemoveWhiteSpace(string value)
         {
-            var original = value;
-            value = string.Concat(original.Where(character => !char.IsWhiteSpace(character)));
+            value = string.Concat(value.Where(character => !char.IsWhiteSpace(character)));
             if (value.EndsWith(c545c576ba572c805d952551d9aaa738a(1346)))
             {
                 value = value.Substring(0, value.Length - 1);
@@ -765,7 +764,7 @@ namespace talnenia.Controller
             }
             catch (Exception ex)
             {
-                var logResult = talnenia.Common.Logging.Log(Common.CommonUtil.GetCurrentMethodName(), ex, Category.Exception, Priority.Medium, false);
+                talnenia.Common.Logging.Log(Common.CommonUtil.GetCurrentMethodName(), ex, Category.Exception, Priority.Medium, false);
             }
 
             return addressList;
@@ -833,7 +832,7 @@ namespace talnenia.Controller
                     {
                         if (!DateTime.TryParse(dateStr, Controller.DateTimeFormat, System.Globalization.DateTimeStyles.None, out date))
                         {
-                            bool parsed = DateTime.TryParse(dateStr, new System.Globalization.CultureInfo(c545c576ba572c805d952551d9aaa738a(18821)), System.Globalization.DateTimeStyles.None, out date);
+                            DateTime.TryParse(dateStr, new System.Globalization.CultureInfo(c545c576ba572c805d952551d9aaa738a(18821)), System.Globalization.DateTimeStyles.None, out date);
                         }
                     }
                 }
@@ -859,7 +858,7 @@ namespace talnenia.Controller
             }
             catch (Exception ex)
             {
-                var logResult = Common.Logging.Log(c545c576ba572c805d952551d9aaa738a(18903), ex, Category.Exception, Priority.Medium, false);
+                Common.Logging.Log(c545c576ba572c805d952551d9aaa738a(18903), ex, Category.Exception, Priority.Medium, false);
             }
         }
 
@@ -889,7 +888,7 @@ namespace talnenia.Controller
                     }
                     catch (Exception ex)
                     {
-                        var logResult = talnenia.Common.Logging.Log(c545c576ba572c805d952551d9aaa738a(18938) + fileName, ex, Category.Exception, Priority.Medium, false);
+                        talnenia.Common.Logging.Log(c545c576ba572c805d952551d9aaa738a(18938) + fileName, ex, Category.Exception, Priority.Medium, false);
                     }
                 }
             }
@@ -947,7 +946,7 @@ namespace talnenia.Controller
             }
             catch (Exception ex)
             {
-                var logResult = talnenia.Common.Logging.Log(c545c576ba572c805d952551d9aaa738a(19073) + fileName, ex, Category.Exception, Priority.Medium, false);
+                talnenia.Common.Logging.Log(c545c576ba572c805d952551d9aaa738a(19073) + fileName, ex, Category.Exception, Priority.Medium, false);
             }
             return null;
         }
