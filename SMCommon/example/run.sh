@@ -7,8 +7,8 @@
 # the same namespace.
 set -euo pipefail
 top=$(cd "$(dirname "$0")/../.." && pwd)
-dotnet build "$top/002_SMCommon/example/Example.csproj" -v quiet -nologo
-bin="$top/002_SMCommon/example/bin/Debug/net48"
+dotnet build "$top/SMCommon/example/Example.csproj" -v quiet -nologo
+bin="$top/SMCommon/example/bin/Debug/net48"
 mkdir -p "$bin/stubs-path"
 cp "$top/stubs/netsh/netsh" "$top/stubs/xdg-open/xdg-open" "$bin/stubs-path/"
 export PATH="$bin/stubs-path:$PATH"
